@@ -54,7 +54,7 @@ namespace PELDEBEX.Library.WMIInfo
             {
                 foreach (ManagementObject obj in managementObjectSearcher.Get())
                 {
-                    spec += " RAM: " + FormatMemorySize(long.Parse(obj["TotalPhysicalMemory"].ToString()), true);
+                    spec += " RAM: " + FormatMemorySize(long.Parse(obj["TotalPhysicalMemory"].ToString()), false);
                 }
             }
 
@@ -85,7 +85,7 @@ namespace PELDEBEX.Library.WMIInfo
             {
                 foreach (ManagementObject obj in managementObjectSearcher.Get())
                 {
-                    spec += " RAM: " + FormatMemorySize(long.Parse(obj["TotalPhysicalMemory"].ToString()), true);
+                    spec += " RAM: " + FormatMemorySize(long.Parse(obj["TotalPhysicalMemory"].ToString()), false);
                 }
             }
 
