@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Management;
 using System.Net;
 using Microsoft.Extensions.Logging;
@@ -15,6 +16,8 @@ namespace PELDEBEX.Library.WMIInfo.Tests
     {
         readonly IServerInfo info = new ServerInfo();
         readonly string host = Dns.GetHostName();
+        // Последний адрес этой машины: если их несколько, он не первый в списке
+        readonly string lastAddress = Dns.GetHostEntry(Dns.GetHostName()).AddressList.Last().ToString();
 
         public ServerInfoTests()
         {
@@ -47,6 +50,8 @@ namespace PELDEBEX.Library.WMIInfo.Tests
         public void GetSystemInfoDropsCredentialsForThisHostAndFormatsClockAndRam()
         {
             Assert.Equal("CPU: 3.4 Ghz RAM: 16777216 Kb", info.GetSystemInfo(host, "admin", "secret"));
+            Assert.Equal("CPU: 3.4 Ghz RAM: 16777216 Kb", info.GetSystemInfo(lastAddress, "admin", "secret"));
+            Assert.Equal("CPU: 3.4 Ghz RAM: 16777216 Kb", info.GetSystemInfo(host.ToUpperInvariant(), "admin", "secret"));
             Assert.Equal("CPU: 800 Mhz RAM: 8388608 Kb", info.GetSystemInfo("srv01", "admin", "secret"));
         }
 
@@ -67,6 +72,7 @@ namespace PELDEBEX.Library.WMIInfo.Tests
         public void GetDiskInfoOfServerLeavesOutDisksWithoutSignature()
         {
             var disk = Assert.Single(info.GetDiskInfo("", "admin", "secret"));
+            Assert.Equal(disk, Assert.Single(info.GetDiskInfo(lastAddress, "admin", "secret")));
             Assert.Equal(new Dictionary<string, string> { ["DeviceID"] = "PD0", ["Signature"] = "7", ["Size"] = "512", ["Model"] = "SSD", ["MediaType"] = "Fixed" }, disk);
         }
 
@@ -74,6 +80,7 @@ namespace PELDEBEX.Library.WMIInfo.Tests
         public void GetIPsJoinsAddressesOfEnabledAdapters()
         {
             Assert.Equal("192.168.1.10;fe80::1;10.0.0.5", info.GetIPs(host, "admin", "secret"));
+            Assert.Equal("192.168.1.10;fe80::1;10.0.0.5", info.GetIPs(lastAddress, "admin", "secret"));
         }
 
         [Fact]

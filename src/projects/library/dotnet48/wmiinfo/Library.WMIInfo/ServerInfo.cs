@@ -28,9 +28,10 @@ namespace PELDEBEX.Library.WMIInfo
             var addressList = Dns.GetHostEntry(hostName).AddressList;
             for (int i = 0; i < addressList.Length; i++)
             {
-                if (serverName == hostName || serverName == addressList[i].ToString())
+                if (string.Compare(serverName, hostName, StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(serverName, addressList[i].ToString(), StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     connectPath = string.Empty;
+                    connection = new ConnectionOptions();
                     break;
                 }
                 else
@@ -136,6 +137,7 @@ namespace PELDEBEX.Library.WMIInfo
                 if (string.IsNullOrEmpty(serverName) || string.Compare(serverName, hostName, StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(serverName, addressList[i].ToString(), StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     connectPath = string.Empty;
+                    connection = new ConnectionOptions();
                     break;
                 }
                 else
@@ -187,6 +189,7 @@ namespace PELDEBEX.Library.WMIInfo
                 if (string.Compare(serverName, hostName, StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(serverName, addressList[i].ToString(), StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     connectPath = string.Empty;
+                    connection = new ConnectionOptions();
                     break;
                 }
                 else
