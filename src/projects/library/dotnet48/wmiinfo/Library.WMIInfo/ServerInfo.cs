@@ -316,28 +316,28 @@ namespace PELDEBEX.Library.WMIInfo
         }
 
 
-        static string FormatMemorySize(Int64 Bytes, bool kilobyte)
+        static string FormatMemorySize(Int64 bytes, bool kilobyte)
         {
-            var nmbrfrmt = new NumberFormatInfo();
+            var numberFormat = new NumberFormatInfo();
 
             string result;
-            if (Bytes < 1024)
+            if (bytes < 1024)
             {
-                result = Bytes == 0 ? "0" : "0.0";
+                result = bytes == 0 ? "0" : "0.0";
             }
             else
             {
                 long val;
                 if (!kilobyte)
                 {
-                    val = Bytes / 1024;
+                    val = bytes / 1024;
                 }
                 else
                 {
-                    val = Bytes;
+                    val = bytes;
                 }
-                result = val.ToString("n0", nmbrfrmt);
-                result = result.Replace(nmbrfrmt.NumberGroupSeparator, "");
+                result = val.ToString("n0", numberFormat);
+                result = result.Replace(numberFormat.NumberGroupSeparator, "");
             }
 
             return result + " Kb";
