@@ -68,11 +68,10 @@ namespace PELDEBEX.Library.WMIInfo
         /// <returns>Частота ЦП и кол-во оперативной памяти</returns>
         public string GetSystemInfo(string serverName)
         {
-            var connectPath = serverName;
             string spec = string.Empty;
             var connection = new ConnectionOptions();
 
-            var scope = new ManagementScope(@"\\" + connectPath + @"\root\cimv2", connection);
+            var scope = new ManagementScope(@"\\" + serverName + @"\root\cimv2", connection);
             var query = new ObjectQuery(@"SELECT CurrentClockSpeed FROM Win32_Processor");
             using (var managementObjectSearcher = new ManagementObjectSearcher(scope, query))
             {
